@@ -1,5 +1,4 @@
 using TorsaNix.Foundation;
-using TorsaNix.Foundation.Preferences;
 using TorsaNix.Utils;
 using UnityEngine;
 
@@ -48,7 +47,7 @@ namespace TorsaNix.UserInterface
 
             if (_root == null || _controller == null)
             {
-                AsmoLogger.Debug(_debugModuleName, "Incomplete ChatContent Prefab");
+                GalterixLogger.Debug(_debugModuleName, "Incomplete ChatContent Prefab");
                 // Disposing clears both fields, so a later load instantiates the prefab again
                 // instead of returning at the already-loaded check.
                 DisposeDisplayedContent();

@@ -1,6 +1,7 @@
 using TorsaNix.Foundation;
 using TorsaNix.Utils;
 using com.zenmerix;
+using @async = com.zenmerix.@async;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,6 @@
+using UnityEngine;
+// Holds a card in a lane.
+public class HiveContainer : MonoBehaviour
+{
+	public Lane lane;
+}
