@@ -92,7 +92,7 @@ namespace UnityEngine
 			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
 				Type type = field.FieldType;
-				if (field.GetValue(component) == null && type != typeof(string) && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
+				if (field.GetValue(component) == null && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
 				{
 					field.SetValue(component, Activator.CreateInstance(type));
 				}

@@ -52,6 +52,7 @@ namespace TorsaNix.Network.ScalableServer
 		private int _maxReconnectionAttempt = 10;
 		private int _reconnectionAttempt;
 		private bool _forceReconnection;
+		private bool _disconnecting;
 
 
 
@@ -137,6 +138,7 @@ namespace TorsaNix.Network.ScalableServer
 			_socket.BeginConnect(_endPoint, ConnectCallback, _socket);
 
 			_allreadySent = false;
+			_disconnecting = false;
 
 			// Starting Timer to send ping every X seconds, X given by server connection
 			_timerPing = new Timer(_networkParameters.PingDelay * 1000);
@@ -195,7 +197,8 @@ namespace TorsaNix.Network.ScalableServer
 
 		private void DisconnectedFromServer()
 		{
-			if (_forceReconnection)
+			// The server also closes a connection that the client asked to disconnect.
+			if (_forceReconnection || _disconnecting)
 				return;
 
 			GalterixLogger.Warning(DebugModuleName, "Disconnected from the server");
@@ -448,6 +451,8 @@ namespace TorsaNix.Network.ScalableServer
 				StateObject state = (StateObject) ar.AsyncState;
 
 				int bytesRead = state.WorkStream.EndRead(ar);
+				if (bytesRead == 0)
+					throw new IOException("The server closed the connection");
 				if (bytesRead > 0)
 				{
 					for (int i = 0; i < bytesRead; ++i)
@@ -1171,6 +1176,7 @@ namespace TorsaNix.Network.ScalableServer
 
 			async.AsyncDisconnectRequest disconnectRequest = new async.AsyncDisconnectRequest();
 			packet.payload.async_disconnect_request        = disconnectRequest;
+			_disconnecting = true;
 
 			SendToServer(packet, () =>
 			{
