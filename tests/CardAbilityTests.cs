@@ -72,6 +72,18 @@ public class CardAbilityTests
 		Assert.Equal(0, second.damage);
 	}
 
+	[Fact]
+	public void NextTroopWalksTheLaneEitherWayAndWrapsOnlyWhenAsked()
+	{
+		Lane lane = new GameObject("Lane").AddComponent<Lane>();
+		Card first = NewCard("First", 1), second = NewCard("Second", 1), third = NewCard("Third", 1);
+		lane.troops.AddRange(new[] { first, second, third });
+
+		Assert.Equal(new[] { first, third, second, first, third, null, null },
+			new[] { lane.NextTroop(null, false, false), lane.NextTroop(null, true, false), lane.NextTroop(first, false, false),
+				lane.NextTroop(third, false, true), lane.NextTroop(first, true, true), lane.NextTroop(third, false, false), lane.NextTroop(first, true, false) });
+	}
+
 	[Theory]
 	[InlineData(true, false, true)]
 	[InlineData(false, false, false)]

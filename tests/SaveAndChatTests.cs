@@ -31,6 +31,9 @@ public class SaveManagerTests
 			Assert.Equal(new[] { "played" }, loaded.Events);
 			Assert.Equal(new[] { 2, 1 }, loaded.NextPlayers);
 			Assert.Equal(2, SaveManager.GetLocalGameState<TestState>(Path.Combine(folder, "*.sav")).Count);
+
+			File.WriteAllBytes(SaveManager.GetLocalFiles(Path.Combine(folder, "second.sav"))[0], new byte[] { 0xFF, 0xFF });
+			Assert.Null(SaveManager.LoadGameState<TestState>(Path.Combine(folder, "second.sav")));
 			Assert.Empty(SaveManager.GetLocalFiles(Path.Combine(folder + "Missing", "*.sav")));
 		}
 		finally
