@@ -49,7 +49,8 @@ public class ExampleLogic : LogicBase, IDistantGameplayLogic<ExampleState, Examp
 			Console.WriteLine((LogWithTime ? DateTime.Now.ToString("HH:mm:ss ") : "") + LogName + ": " + what);
 	}
 
-	string Seats()
+	/// <summary>The seats by type and id, with the distant players that are offline.</summary>
+	public string Seats()
 	{
 		return string.Join(", ", PlayersSeats.Select(s => s.GetType().Name + " " + s.LocalId + (s is DistantPlayerSeat d && !d.Online ? " offline" : "")));
 	}

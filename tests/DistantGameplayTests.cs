@@ -53,18 +53,13 @@ public class DistantGameplayTests : IDisposable
 		_peer.RunUntil(() => _logic.Told.Contains("message: " + sync));
 	}
 
-	string Seats()
-	{
-		return string.Join(", ", _logic.PlayersSeats.Select(s => s.GetType().Name + " " + s.LocalId + (s is DistantPlayerSeat d && !d.Online ? " offline" : "")));
-	}
-
 	[Fact]
 	public void StateReportsOfTheCurrentGameReachTheLogicAndStaleOrOtherOnesDoNot()
 	{
 		Receive(
 			new Message { game_status_report_request = new GameStatusReportRequest { reports = { new StatusReport { game_id = 8, data = State(5), players = { _other } } } } },
 			new Message { game_status_report_request = new GameStatusReportRequest { reports = { new StatusReport { game_id = 9, data = State(2), players = { _me, _other, _left }, left_players = { 60 }, next_player_ids = { 50, _me.id } } } } });
-		Assert.Equal("LocalPlayerSeat " + _me.id + ", DistantPlayerSeat 50, RobotPlayerSeat 60", Seats());
+		Assert.Equal("LocalPlayerSeat " + _me.id + ", DistantPlayerSeat 50, RobotPlayerSeat 60", _logic.Seats());
 		Assert.Equal((2, _me.id), (_logic.GameState.Events.Count, _logic.CurrentPlayer.LocalId));
 		Assert.Equal(new[] { 50, _me.id }, _logic.GameState.NextPlayers);
 		Assert.DoesNotContain(_logic.Told, told => told.StartsWith("status of game 8"));
@@ -95,16 +90,16 @@ public class DistantGameplayTests : IDisposable
 		Receive(
 			new Message { player_presence_update_request = new PlayerPresenceUpdateRequest { game_id = 9 } },
 			new Message { player_presence_update_request = new PlayerPresenceUpdateRequest { game_id = 8, in_game = { 50 } } });
-		Assert.Equal("LocalPlayerSeat " + _me.id + ", DistantPlayerSeat 50 offline", Seats());
+		Assert.Equal("LocalPlayerSeat " + _me.id + ", DistantPlayerSeat 50 offline", _logic.Seats());
 
 		Receive(new Message { player_replaced_request = new PlayerReplacedRequest { game_id = 9, player_id = 50, become_robot = true, status = 3 } });
-		Assert.Equal("LocalPlayerSeat " + _me.id + ", RobotPlayerSeat 50", Seats());
+		Assert.Equal("LocalPlayerSeat " + _me.id + ", RobotPlayerSeat 50", _logic.Seats());
 		Receive(
 			new Message { player_replaced_request = new PlayerReplacedRequest { game_id = 9, player_id = 50 } },
 			new Message { player_replaced_request = new PlayerReplacedRequest { game_id = 8, player_id = 50, become_robot = true } },
 			new Message { game_aborted_request = new GameAbortedRequest { game_id = 8 } },
 			new Message { game_aborted_request = new GameAbortedRequest { game_id = 9 } });
-		Assert.Equal("LocalPlayerSeat " + _me.id + ", DistantPlayerSeat 50", Seats());
+		Assert.Equal("LocalPlayerSeat " + _me.id + ", DistantPlayerSeat 50", _logic.Seats());
 
 		Receive(
 			new Message { player_replaced_request = new PlayerReplacedRequest { game_id = 9, player_id = _me.id, become_robot = true, status = 2 } },
