@@ -132,9 +132,10 @@ public class ServerConnectionTests
 	}
 
 	[Fact]
-	public void ReconnectsWithItsLastSessionWhenTheConnectionDrops()
+	public void ReconnectsWithItsLastSessionWhenTheConnectionDropsAndStillPingsOncePerPingDelay()
 	{
-		using Peer peer = Peer.Authenticated(0.2f);
+		using Peer peer = new Peer(pingDelay: 0.1f, reconnectDelay: 0.2f);
+		peer.Authenticate();
 		bool disconnected = false, reconnected = false;
 		peer.Connection.DisconnectedFromServerEvent += () => disconnected = true;
 		peer.Connection.ReconnectedToServerEvent += () => reconnected = true;
@@ -143,6 +144,10 @@ public class ServerConnectionTests
 		peer.RunUntil(() => reconnected);
 		Assert.True(disconnected);
 		Assert.Equal(peer.Manager.Persistence.Session.id, peer.Sent(m => m.async_auth_request, 2)[1].session.id);
+
+		int pings = peer.Sent(m => m.ping_request, 0).Count;
+		peer.RunFor(1);
+		Assert.InRange(peer.Sent(m => m.ping_request, 0).Count - pings, 1, 12);
 	}
 
 	[Fact]

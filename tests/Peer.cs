@@ -20,6 +20,8 @@ public sealed class Peer : IDisposable
 
 	public Peer(bool tls = false, string pin = null, float pingDelay = 30, float reconnectDelay = 5)
 	{
+		// Frames run on a pool thread: enough threads that the socket and timer callbacks are not delayed.
+		ThreadPool.SetMinThreads(8, 8);
 		Server = new StandInServer(0, tls);
 		Server.Received += message =>
 		{

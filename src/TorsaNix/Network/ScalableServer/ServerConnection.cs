@@ -141,6 +141,8 @@ namespace TorsaNix.Network.ScalableServer
 			_disconnecting = false;
 
 			// Starting Timer to send ping every X seconds, X given by server connection
+			if (_timerPing != null)
+				_timerPing.Dispose();
 			_timerPing = new Timer(_networkParameters.PingDelay * 1000);
 			_timerPing.Elapsed += TimerPing_Elapsed;
 			_timerPing.Enabled = true;
