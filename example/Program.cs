@@ -157,7 +157,7 @@ Print("Twilight Stalker: " + beetle.name + " at " + (beetle.HP - beetle.damage) 
 
 Card gorgon = NewCard("Swamp Gorgon", 4, 1);
 SwampGorgonAbility gorgonAbility = AddAbility<SwampGorgonAbility>(gorgon);
-gorgonAbility.Resolve(new[] { gorgon, wasp }, 0);
+gorgonAbility.Resolve(new[] { wasp }, 0);
 Print("Swamp Gorgon: " + wasp.name + (wasp.slowStriker ? " is" : " is not") + " a slow striker");
 wasp.Attack(stalker);
 Print("After its attack: " + wasp.name + (wasp.slowStriker ? " is" : " is not") + " a slow striker");

@@ -5,7 +5,7 @@ public class SwampGorgonAbility : BuffAbility
 	public override void Resolve(Card[] targets, int optionalParameter)
 	{
 		base.transform.SetParent(null);
-		Card card = targets[1];
+		Card card = targets[0];
 		// Skip cards already buffed so the OnAttack handler is never subscribed twice.
 		if (buffedCards.Contains(card))
 			return;

@@ -10,8 +10,8 @@ public class TroopHPReductionAbility : TriggeredAbility
 		var target = ctn.lane.NextTroop(null, false, false);
 		if (!target)
 			return;
-		// Damage of HP minus one leaves one health, e.g. HP 5 takes damage 4.
-		target.damage = target.HP - 1;
+		// Damage of HP minus hp leaves hp health, e.g. HP 5 takes damage 4 when hp is one.
+		target.damage = target.HP - hp;
 		base.Resolve(new Card[] { target }, optionalParameter);
 	}
 }

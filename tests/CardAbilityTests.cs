@@ -39,8 +39,8 @@ public class CardAbilityTests
 		Card troop = NewCard("Troop", 4, 2);
 		Card enemy = NewCard("Enemy", 10);
 
-		ability.Resolve(new[] { gorgon, troop }, 0);
-		ability.Resolve(new[] { gorgon, troop }, 0);
+		ability.Resolve(new[] { troop }, 0);
+		ability.Resolve(new[] { troop }, 0);
 
 		Assert.Null(ability.transform.parent);
 		Assert.True(troop.slowStriker);
