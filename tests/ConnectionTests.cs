@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using com.zenmerix.@async;
+using ScalableServerStandIn;
 using TorsaNix.Foundation;
 using TorsaNix.Network;
 using TorsaNix.Network.ScalableServer;
@@ -20,6 +21,11 @@ public class PlayRealManagerTests
 		Assert.NotNull(peer.Manager.Persistence);
 		Assert.False(second);
 		Assert.Null(copy.ServerConnection);
+
+		// Disabled, then enabled again
+		peer.Scene.SendMessage("OnEnable");
+		Assert.True(peer.Scene);
+		Assert.Same(peer.Manager, PlayRealManager.Instance);
 	}
 
 	[Fact]
@@ -140,6 +146,9 @@ public class ServerConnectionTests
 		peer.Connection.DisconnectedFromServerEvent += () => disconnected = true;
 		peer.Connection.ReconnectedToServerEvent += () => reconnected = true;
 
+		// The connection drops in the middle of a packet
+		peer.Server.Send(peer.Server.Frame(new Message { client_chat_request = new ClientChatRequest { text = "cut" } }).Take(3).ToArray());
+		Thread.Sleep(100);
 		peer.Server.DropClients();
 		peer.RunUntil(() => reconnected);
 		Assert.True(disconnected);
@@ -148,6 +157,56 @@ public class ServerConnectionTests
 		int pings = peer.Sent(m => m.ping_request, 0).Count;
 		peer.RunFor(1);
 		Assert.InRange(peer.Sent(m => m.ping_request, 0).Count - pings, 1, 12);
+	}
+
+	[Fact]
+	public void ReconnectsAgainWhenTheConnectionDropsBeforeTheReconnectionIsAuthenticated()
+	{
+		using Peer peer = new Peer(reconnectDelay: 0.2f);
+		peer.Authenticate();
+		bool reconnected = false;
+		peer.Connection.ReconnectedToServerEvent += () => reconnected = true;
+		int authentications = 0;
+		peer.Server.Received += message =>
+		{
+			if (message.async_auth_request != null && ++authentications == 1)
+				peer.Server.DropClients();
+		};
+
+		peer.Server.DropClients();
+		peer.RunUntil(() => reconnected);
+		Assert.Equal(2, authentications);
+	}
+
+	[Fact]
+	public void RetriesAFirstConnectionThatFailsUntilTheServerIsUp()
+	{
+		using Peer peer = new Peer(reconnectDelay: 0.2f);
+		int port = peer.Server.Port;
+		peer.Server.Dispose();
+		bool connected = false;
+		peer.Connection.ConnectedToServerEvent += () => connected = true;
+		peer.Connection.Connect();
+		peer.RunFor(0.3);
+		Assert.NotEqual(ConnectionState.Connected, peer.Connection.ConnectionState);
+
+		using StandInServer server = new StandInServer(port, false);
+		peer.RunUntil(() => connected);
+	}
+
+	[Fact]
+	public void GoesOnReceivingAfterAPacketItCannotRead()
+	{
+		using Peer peer = new Peer(pingDelay: 0.1f);
+		peer.Authenticate();
+		string chat = null;
+		peer.Connection.LobbyPlayerListEvent += players => { };
+		peer.Connection.ClientChatEvent += received => chat = received.text;
+
+		// A player list without its list
+		peer.Server.Send(new Message { lobby_player_list_request = new LobbyPlayerListRequest() });
+		peer.Server.Send(new Message { client_chat_request = new ClientChatRequest { text = "after" } });
+		peer.RunUntil(() => chat == "after");
 	}
 
 	[Fact]

@@ -31,6 +31,8 @@ public class SaveManagerTests
 			Assert.Equal(new[] { "played" }, loaded.Events);
 			Assert.Equal(new[] { 2, 1 }, loaded.NextPlayers);
 			Assert.Equal(2, SaveManager.GetLocalGameState<TestState>(Path.Combine(folder, "*.sav")).Count);
+			Assert.Null(SaveManager.LoadGameState<TestState>(Path.Combine(folder, "third.sav")));
+			Assert.Equal(2, SaveManager.GetLocalFiles(Path.Combine(folder, "*.sav")).Length);
 
 			File.WriteAllBytes(SaveManager.GetLocalFiles(Path.Combine(folder, "second.sav"))[0], new byte[] { 0xFF, 0xFF });
 			Assert.Null(SaveManager.LoadGameState<TestState>(Path.Combine(folder, "second.sav")));

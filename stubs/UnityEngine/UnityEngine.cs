@@ -210,7 +210,8 @@ namespace UnityEngine
 		WindowsEditor,
 		IPhonePlayer,
 		Android,
-		LinuxPlayer
+		LinuxPlayer,
+		LinuxEditor
 	}
 
 	public static class Application

@@ -50,7 +50,7 @@ namespace TorsaNix.Network.ScalableServer
                 ServerConnection = new ServerConnection(NetworkParameters);
                 Persistence = new Persistence();
             }
-            else
+            else if (Instance != this)
             {
                 Destroy(gameObject);
             }

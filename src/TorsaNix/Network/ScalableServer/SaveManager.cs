@@ -42,8 +42,7 @@ namespace TorsaNix.Network.ScalableServer
 
 			try
 			{
-				// OpenOrCreate leaves an empty file behind when the name does not exist yet.
-				using (Stream stream = File.Open(filePath, FileMode.OpenOrCreate))
+				using (Stream stream = File.Open(filePath, FileMode.Open))
 				{
 					TorsaNixSerializer serializer = new TorsaNixSerializer();
 					objectToDeserialize = (T)serializer.Deserialize(stream, null, typeof(T));
@@ -73,9 +72,9 @@ namespace TorsaNix.Network.ScalableServer
 
 		public static string[] GetLocalFiles(String filePattern)
 		{
-			String directory = Path.GetDirectoryName(filePattern);
 			String fileName = Path.GetFileName(filePattern);
-			string path = ComputeSaveFilePath(directory);
+			// The folder that ComputeSaveFilePath puts these files in.
+			string path = Path.GetDirectoryName(ComputeSaveFilePath(filePattern));
 			if (Directory.Exists(path))
 			{
 				return Directory.GetFiles(path, fileName, SearchOption.TopDirectoryOnly);
@@ -98,6 +97,7 @@ namespace TorsaNix.Network.ScalableServer
 					pathToSaveTo = Path.Combine(Application.persistentDataPath, Path.GetFileName(fileName));
 					break;
 				case RuntimePlatform.LinuxPlayer:
+				case RuntimePlatform.LinuxEditor:
 				case RuntimePlatform.WindowsEditor:
 				case RuntimePlatform.WindowsPlayer:
 				case RuntimePlatform.OSXEditor:

@@ -131,6 +131,12 @@ namespace TorsaNix.Network.ScalableServer
 
 			_endPoint = new IPEndPoint(ipAddress, _networkParameters.HostPort);
 
+			if (_sslStream != null)
+				_sslStream.Dispose();
+			if (_networkStream != null)
+				_networkStream.Dispose();
+			if (_socket != null)
+				_socket.Close();
 			_socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
 			ConnectionState = ConnectionState.WaitingConnection;
@@ -139,6 +145,7 @@ namespace TorsaNix.Network.ScalableServer
 
 			_allreadySent = false;
 			_disconnecting = false;
+			_bufferPacket = new BufferPacket();
 
 			// Starting Timer to send ping every X seconds, X given by server connection
 			if (_timerPing != null)
@@ -172,8 +179,6 @@ namespace TorsaNix.Network.ScalableServer
 		{
 			try
 			{
-				ConnectionState = ConnectionState.Connected;
-
 				Socket socket = (Socket) ar.AsyncState;
 				socket.EndConnect(ar);
 
@@ -185,6 +190,7 @@ namespace TorsaNix.Network.ScalableServer
 
 					_sslStream.AuthenticateAsClient("always_wrong");
 				}
+				ConnectionState = ConnectionState.Connected;
 
 				if (ConnectedToServerEvent != null)
 				{
@@ -194,13 +200,17 @@ namespace TorsaNix.Network.ScalableServer
 			catch (Exception e)
 			{
 				GalterixLogger.LogException(e, DebugModuleName, GalterixLogger.Severity.Error);
+
+				ConnectionState = ConnectionState.NotConnected;
+				DisconnectedFromServer();
 			}
 		}
 
 		private void DisconnectedFromServer()
 		{
-			// The server also closes a connection that the client asked to disconnect.
-			if (_forceReconnection || _disconnecting)
+			// The server also closes a connection that the client asked to disconnect. While
+			// reconnecting, the reconnection timer retries, until it stops once connected.
+			if ((_forceReconnection && _timerReconnect != null) || _disconnecting)
 				return;
 
 			GalterixLogger.Warning(DebugModuleName, "Disconnected from the server");
@@ -215,7 +225,7 @@ namespace TorsaNix.Network.ScalableServer
 
 		public void Reconnect()
 		{
-			if (_forceReconnection)
+			if (_forceReconnection && _timerReconnect != null)
 				return;
 
 			_forceReconnection = true;
@@ -507,6 +517,8 @@ namespace TorsaNix.Network.ScalableServer
 				LogAllBytes();
 
 				LogPacket();
+
+				Receive();
 			}
 		}
 
@@ -1842,6 +1854,7 @@ namespace TorsaNix.Network.ScalableServer
 			if (_timerPing != null)
 			{
 				_timerPing.Elapsed -= TimerPing_Elapsed;
+				_timerPing.Dispose();
 			}
 
 			StopTimerReconnect();
