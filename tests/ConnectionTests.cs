@@ -162,8 +162,7 @@ public class ServerConnectionTests
 	[Fact]
 	public void ReconnectsAgainWhenTheConnectionDropsBeforeTheReconnectionIsAuthenticated()
 	{
-		using Peer peer = new Peer(reconnectDelay: 0.2f);
-		peer.Authenticate();
+		using Peer peer = Peer.Authenticated(0.2f);
 		bool reconnected = false;
 		peer.Connection.ReconnectedToServerEvent += () => reconnected = true;
 		int authentications = 0;
