@@ -393,9 +393,9 @@ namespace TorsaNix.Network.ScalableServer
 				// Send request, start to do a receive async
 				if (_allreadySent == false)
 				{
-					Receive();
-
 					_allreadySent = true;
+
+					Receive();
 				}
 			}
 			catch (IOException ex)
