@@ -128,8 +128,7 @@ namespace TorsaNix.Network.ScalableServer
             {
                 using (MemoryStream stream = new MemoryStream(data))
                 {
-                    T gameState = null;
-                    gameState = (T)ServerConnection.GameDataModel.Deserialize(stream, gameState, typeof(T));
+                    T gameState = (T)ServerConnection.GameDataModel.Deserialize(stream, null, typeof(T));
                     gameState.CheckGameState();
 
                     // A state with fewer events than the current one is stale and is dropped; an
@@ -156,7 +155,7 @@ namespace TorsaNix.Network.ScalableServer
             if (Persistence.CurrentGameDetails == null)
             {
                 Hashtable info = Reflection.HashtableFromObject(statusReport);
-                GalterixLogger.Warning(nameof(DistantGameplayComponent<T, U>), $"Received a status report, but there is no current game", info);
+                GalterixLogger.Warning(nameof(DistantGameplayComponent<T, U>), "Received a status report, but there is no current game", info);
                 return;
             }
 
@@ -253,7 +252,7 @@ namespace TorsaNix.Network.ScalableServer
                     _distantGameplayLogic.OtherPlayerQuitGame(newRobot, playerReplacedRequest.status);
                 }
             }
-            else if (!playerReplacedRequest.become_robot)
+            else
             {
                 var newPlayer = new DistantPlayerSeat(replacedSeat.DoWPlayer, true);
                 _distantGameplayLogic.PlayersSeats.Remove(replacedSeat);
@@ -270,8 +269,7 @@ namespace TorsaNix.Network.ScalableServer
             {
                 using (MemoryStream stream = new MemoryStream(clientDataRequest.data))
                 {
-                    U message = default(U);
-                    message = (U)ServerConnection.GameDataModel.Deserialize(stream, message, typeof(U));
+                    U message = (U)ServerConnection.GameDataModel.Deserialize(stream, null, typeof(U));
                     _distantGameplayLogic.MessageReceived(message);
                 }
             }
