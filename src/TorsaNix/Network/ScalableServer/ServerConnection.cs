@@ -565,11 +565,11 @@ namespace TorsaNix.Network.ScalableServer
 
 					for (int i = 0; i < _bufferPacket.StreamPacket.Length; i++)
 					{
-						int pos = _bufferPacket.StreamPacket.ReadByte();
-						strBuilder.Append((pos).ToString("X2") + " ");
+						int value = _bufferPacket.StreamPacket.ReadByte();
+						strBuilder.Append(value.ToString("X2") + " ");
 					}
 					_bufferPacket.StreamPacket.Seek(0, SeekOrigin.Begin);
-					GalterixLogger.Debug(DebugModuleName, () => (strBuilder.ToString()));
+					GalterixLogger.Debug(DebugModuleName, () => strBuilder.ToString());
 				}
 			}
 			else
@@ -597,10 +597,10 @@ namespace TorsaNix.Network.ScalableServer
 
 				for (int i = 0; i < _bufferPacket.Bytes.Count; i++)
 				{
-					strBuilder.Append((_bufferPacket.Bytes[i]).ToString("X2") + " ");
+					strBuilder.Append(_bufferPacket.Bytes[i].ToString("X2") + " ");
 				}
 
-				GalterixLogger.Debug(DebugModuleName, () => (strBuilder.ToString()));
+				GalterixLogger.Debug(DebugModuleName, () => strBuilder.ToString());
 			}
 
 			GalterixLogger.Debug(DebugModuleName, "Log all bytes - End");
@@ -608,9 +608,7 @@ namespace TorsaNix.Network.ScalableServer
 
 		public static string GetLogMessageFromPayload(int requestNumber, string requestType)
 		{
-			string logMessage = string.Format("Request {0}-{1}", requestNumber, requestType);
-
-			return logMessage;
+			return string.Format("Request {0}-{1}", requestNumber, requestType);
 		}
 
 		public static string GetRequestType(object request)
@@ -1167,9 +1165,9 @@ namespace TorsaNix.Network.ScalableServer
 				HashSet<string> excludedFields = new HashSet<string>() { "pass", "partner_token" };
 
 				Hashtable hash  = Reflection.HashtableFromObject(request, excludedFields, 30u);
-				string    rt    = GetRequestType(request);
-				string    m     = GetLogMessageFromPayload(packet.payload.request_number, rt);
-				GalterixLogger.Info("AsyncServer.sender", () => (m + " (by token)"), hash);
+				string    requestType = GetRequestType(request);
+				string    message     = GetLogMessageFromPayload(packet.payload.request_number, requestType);
+				GalterixLogger.Info("AsyncServer.sender", () => message + " (by token)", hash);
 
 				SendToServer(packet);
 			}
