@@ -4,7 +4,7 @@ public class SwampGorgonAbility : BuffAbility
 {
 	public override void Resolve(Card[] targets, int optionalParameter)
 	{
-		base.transform.SetParent(null);
+		transform.SetParent(null);
 		Card card = targets[0];
 		// Skip cards already buffed so the OnAttack handler is never subscribed twice.
 		if (buffedCards.Contains(card))
