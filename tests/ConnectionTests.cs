@@ -191,6 +191,8 @@ public class ServerConnectionTests
 
 		using StandInServer server = new StandInServer(port, false);
 		peer.RunUntil(() => connected);
+		// Quits before the server closes, which would start a reconnection during the quit.
+		peer.Dispose();
 	}
 
 	[Fact]
